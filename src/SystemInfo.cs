@@ -637,6 +637,7 @@ namespace IXVEVO.BRCU
                     unitData.SecondaryCTLabel = objectNode.Attribute("SecondaryCTLabel").Value;
                     unitData.PrimaryBatterySerialNumber = unitData.SecondaryBatterySerialNumber = loc.Dictionary["NotDetected"].ToString();
                     unitData.NumDetectedBatteries = 0;
+                    unitData.DateChecked = _dateChecked;
 
                     // IsNullOrWhiteSpace already covers IsNullOrEmpty, so a blank or
                     // whitespace-only label counts as no battery and is swapped for the localized
