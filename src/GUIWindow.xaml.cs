@@ -961,9 +961,7 @@ namespace IXVEVO.BRCU
                             lblOrderPlacedCentral.Visibility = Visibility.Visible;
                             lblOrderPlacedBatteryOne.Visibility = Visibility.Hidden;
                             lblOrderPlacedBatteryTwo.Visibility = Visibility.Hidden;
-                            // Label two stays hidden; the content set here is only shown if
-                            // another state later makes it visible.
-                            lblOrderPlacedBatteryTwo.Content = loc.Dictionary["lblOrderPlaced"];
+                            lblOrderPlacedCentral.Content = loc.Dictionary["lblOrderPlaced"];
 
                             lblRecallMessageTextblock.Text = loc.Dictionary["recallTitleSingular"].ToString();
                             txbRecallText.Text = loc.Dictionary["recalledMessageSingular"].ToString();

@@ -662,6 +662,7 @@ namespace IXVEVO.BRCU
 
 
                      _testData.AddUnitTestData(unitData);
+                    index++;
                 }
                 result = _testData.UnitTestData.Count > 0;
             }
