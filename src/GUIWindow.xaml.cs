@@ -409,6 +409,9 @@ namespace IXVEVO.BRCU
             return bmp;
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Returns null if the embedded resource cannot be loaded, which leaves the product image
         /// empty.
@@ -418,10 +421,16 @@ namespace IXVEVO.BRCU
             BitmapSource bitmapSource = null;
             try
             {
-                Bitmap bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream("IXVEVO.BRCU.Resources.Notebook.png"));
-                // The System.Drawing bitmap is turned into a WPF source through a GDI handle,
-                // because the two image types are not interchangeable.
-                bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("IXVEVO.BRCU.Resources.Notebook.png"))
+                using (Bitmap bmp = new Bitmap(stream))
+                {
+                    // The System.Drawing bitmap is turned into a WPF source through a GDI handle,
+                    // because the two image types are not interchangeable. The source holds a copy,
+                    // so the handle is deleted after.
+                    IntPtr hBitmap = bmp.GetHbitmap();
+                    bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    DeleteObject(hBitmap);
+                }
             }
             catch (Exception ex)
             {

@@ -38,6 +38,7 @@ namespace IXVEVO.BRCU
                 this.rootNode = Logger.xmlLog.CreateElement("HPNotebookBatteryValidationUtility-Errorlogger");
                 Logger.xmlLog.AppendChild(this.rootNode);
             }
+            this.rootNode = Logger.xmlLog.DocumentElement;
         }
 
         /// <summary>

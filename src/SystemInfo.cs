@@ -688,9 +688,7 @@ namespace IXVEVO.BRCU
                 if (!String.IsNullOrEmpty(outputFilename) && File.Exists(outputFilename))
                 {
                     xmlSystemInfo.Load(outputFilename);
-                    // FirstChild is taken as the root, so a file that starts with an XML
-                    // declaration or comment has the node appended to that in its place.
-                    xmlSystemInfoRootNode = xmlSystemInfo.FirstChild;
+                    xmlSystemInfoRootNode = xmlSystemInfo.DocumentElement;
                 }
                 else
                 {

@@ -8,9 +8,8 @@ namespace IXVEVO.BRCU.Tests
 {
     public class LoggerTests
     {
-        // The one Logger of the test run: the first Logger alone holds the log's root node.
         [Fact]
-        public void LogIsSavedWithMessagesAndErrorsWhenTheLoggerIsCollected()
+        public void LogIsSavedWithMessagesAndErrorsFromEachLoggerWhenTheyAreCollected()
         {
             string logFile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
                              + @"\IXVEVO\IXVEVO Battery Recall Utility" + @"\ErrorLogger.log";
@@ -27,6 +26,7 @@ namespace IXVEVO.BRCU.Tests
                 {
                     logger.Log("LoadCaslAssembly", ex);
                 }
+                new Logger().Log("ToXMLFile", "written by a second logger");
             });
             worker.Start();
             worker.Join();
@@ -39,6 +39,7 @@ namespace IXVEVO.BRCU.Tests
             Assert.Equal("casl.xml is missing", error.Element("ErrorMessage").Value);
             Assert.Equal("0x80070002", error.Element("Errorcode").Value);
             Assert.Contains("LoggerTests", error.Element("Stack").Value);
+            Assert.Equal("written by a second logger", log.Element("ToXMLFile").Element("LogMessage").Value);
         }
     }
 }
