@@ -505,7 +505,7 @@ namespace IXVEVO.BRCU
 
                             // Re-adding the updated entries in their original order keeps the
                             // report order the same as the input order.
-                            sysInfo.AddAddUnitTestData(u);
+                            sysInfo.AddUnitTestData(u);
                         }
                     }
                 }
@@ -715,14 +715,14 @@ namespace IXVEVO.BRCU
         }
 
         // Only applies in gui mode
-        private void EnableMainButtonAndSingularTextMessages(Battery batery)
+        private void EnableMainButtonAndSingularTextMessages(Battery battery)
         {
-            switch (batery.RecallState)
+            switch (battery.RecallState)
             {
                 case RecallStateEnum.Recall:
                     // Once the program end date has passed, the central button stays visible but
                     // is disabled, and the "program expired" text is shown in its place.
-                    if (!batery.ProgramEndDate.Equals(null) && DateTime.Now > batery.ProgramEndDate)
+                    if (!battery.ProgramEndDate.Equals(null) && DateTime.Now > battery.ProgramEndDate)
                     {
                         btnOrderReplacement.IsEnabled = false;
                         lblOrderPlacedCentral.Visibility = Visibility.Visible;

@@ -241,7 +241,7 @@ namespace IXVEVO.BRCU
         /// <summary>
         /// Adds an instance of test data to collection
         /// </summary>
-        public void AddAddUnitTestData(UnitData unitData)
+        public void AddUnitTestData(UnitData unitData)
         {
             _testData.AddUnitTestData(unitData);
         }
@@ -394,12 +394,12 @@ namespace IXVEVO.BRCU
             {
                 Type cslClass = CaslAssemblyInstance.GetType("hputilsLib.CaslCommandClass", false);
                 object caslClassInstance = Activator.CreateInstance(cslClass);
-                MethodInfo cslGetMethod = cslClass.GetMethod("Execute");
+                MethodInfo cslExecuteMethod = cslClass.GetMethod("Execute");
                 
                 // Same pattern as the Get call: the output comes back through the third array
                 // slot.
                 object[] methodArgs = { caslCommand, commandParam, new object() };
-                cslGetMethod.Invoke(caslClassInstance, methodArgs);
+                cslExecuteMethod.Invoke(caslClassInstance, methodArgs);
                 result = methodArgs[2];
             }
             catch (Exception ex)
