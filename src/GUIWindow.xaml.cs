@@ -53,7 +53,7 @@ namespace IXVEVO.BRCU
             try
             {
                 // Read system information
-                sysInfo = new SystemInfo((App)(Application.Current));
+                sysInfo = new SystemInfo(currentApp);
                 // The result of the constructor is never null, so in practice only an exception
                 // thrown by SystemInfo or ReadSystemInfo reaches the catch below.
                 if (sysInfo != null)
@@ -73,7 +73,7 @@ namespace IXVEVO.BRCU
                             ValidateBatteries();
 
                         // Check for a configured output path
-                        string opath = ((App)Application.Current).OutputPath;
+                        string opath = currentApp.OutputPath;
                         // Falls back to the folder holding the executable, everything before the
                         // last backslash. For example, C:\Tools\Check.exe gives C:\Tools.
                         if(string.IsNullOrEmpty(opath))
@@ -268,7 +268,7 @@ namespace IXVEVO.BRCU
             try
             {
                 // The placeholder text for an empty bay is never copied to the clipboard.
-                if (!txtBlockBatteryCTNumberOne.Text.ToString().Equals(loc.Dictionary["NoBatteryDetected"]))
+                if (!txtBlockBatteryCTNumberOne.Text.Equals(loc.Dictionary["NoBatteryDetected"]))
                     Clipboard.SetText(txtBlockBatteryCTNumberOne.Text);
             }
             catch (Exception ex)
@@ -281,7 +281,7 @@ namespace IXVEVO.BRCU
         {
             try
             {
-                if (!txtBlockBatteryCTNumberTwo.Text.ToString().Equals(loc.Dictionary["NoBatteryDetected"]))
+                if (!txtBlockBatteryCTNumberTwo.Text.Equals(loc.Dictionary["NoBatteryDetected"]))
                     Clipboard.SetText(txtBlockBatteryCTNumberTwo.Text);
             }
             catch (Exception ex)
@@ -394,8 +394,7 @@ namespace IXVEVO.BRCU
                     if (!File.Exists(imgLoc))
                         imgLoc = new WebServices(currentApp).GetProductImageFileFromPIDS(sysInfo.ProductNumber);
 
-                    BitmapImage prodImage = new BitmapImage(new Uri(imgLoc));
-                    bmp = prodImage;
+                    bmp = new BitmapImage(new Uri(imgLoc));
 
                     // If we can't find the image anywhere, then return the default notebook image
                     if (bmp == null)

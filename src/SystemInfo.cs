@@ -448,7 +448,7 @@ namespace IXVEVO.BRCU
             string caslCommand = "Battery.Info";
             try
             {
-                object caslOutput = RunCaslExecuteCommand(caslCommand, (object)BatteryNum);
+                object caslOutput = RunCaslExecuteCommand(caslCommand, BatteryNum);
 
                 // RunCaslExecuteCommand returns null on failure, so this throws and the fallback
                 // XML is used.

@@ -48,7 +48,7 @@ namespace IXVEVO.BRCU
             // SystemInfo.
             if (_rtfReport == null)
             {
-                _rtfReport = new IXVEVO.BRCU.Model.RTFReport(systemInfo);
+                _rtfReport = new RTFReport(systemInfo);
             }
         }
 

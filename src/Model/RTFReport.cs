@@ -111,7 +111,7 @@ namespace IXVEVO.BRCU.Model
                 };
                 // ShowDialog returns null or false when the dialog is cancelled;
                 // fullyQualifiedOutputFile then stays null and nothing is written.
-                bool? result = dlg.ShowDialog(((App)Application.Current).MainWindow);
+                bool? result = dlg.ShowDialog(Application.Current.MainWindow);
 
                 if (result is bool && result == true)
                 {
